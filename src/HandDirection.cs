@@ -1,0 +1,9 @@
+/// <summary>
+/// Direction of a hand.
+/// </summary>
+public enum HandDirection {
+    RIGHT,
+    LEFT,
+    UP,
+    DOWN
+}

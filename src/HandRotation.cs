@@ -1,0 +1,8 @@
+/// <summary>
+/// Rotation state of a hand.
+/// </summary>
+public enum HandRotation {
+    DEFAULT,
+    DOWN,
+    UP
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// Character moods.
+/// </summary>
+public enum Mood {
+    NEUTRAL,
+    HAPPY,
+    SAD
+}
