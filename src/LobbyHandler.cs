@@ -223,8 +223,9 @@ public class LobbyHandler : MonoBehaviour
             CheckControls();
         }
 
-        // Escape quits in every state, including the title screen and dialogs.
-        if(Input.GetKeyDown(KeyCode.Escape))
+        // Escape quits in the lobby, including the title screen and dialogs; during a handshake
+        // round GameHandler takes it.
+        if(Input.GetKeyDown(KeyCode.Escape) && (_isTitle || _isActive))
         {
             Application.Quit(); 
         }
