@@ -13,9 +13,12 @@ public abstract class Play : IDisposable
 {
     private static readonly string[] FingerKeys = { "Space", "E", "W", "Q" };
 
+    private static float _handBackAt;
+
     protected Play()
     {
         Host.Reset();
+        _handBackAt = 0f;
         UnityEngine.Random.InitState(1);
         Program.Start();
     }
@@ -31,6 +34,15 @@ public abstract class Play : IDisposable
     }
 
     protected static GameObject Find(string name) { return Host.Find(name); }
+
+    /// <summary>
+    /// Runs frames until the condition holds, for the given game time at the most.
+    /// </summary>
+    protected static void Until(Func<bool> condition, float seconds = 10f)
+    {
+        for (int i = 0; i < seconds * 60f && !condition(); i++) Host.Step();
+        Assert.True(condition());
+    }
 
     protected static bool Shown(string name)
     {
@@ -104,22 +116,24 @@ public abstract class Play : IDisposable
         Run("press Return", "wait 1.5");
         ReadDialog();
         Hits(3);
+        EndRound();
         ReadDialog();
     }
 
     /// <summary>
-    /// Contacts in a handshake round, once the foe's hand is in, waiting for the hand to come back
-    /// between them. The kind of each picks how it goes: a right one
-    /// mimics the foe, a wrong one bends the first finger the other way, a turn-wrong one only gets
-    /// the rotation wrong.
+    /// Contacts in a handshake round, each once the foe's hand is in and the player's is back from
+    /// the last. The kind of each picks how it goes: a right one mimics the foe, a wrong one bends
+    /// the first finger the other way, a turn-wrong one only gets the rotation wrong.
     /// </summary>
     protected static void Hits(int count, Func<int, string> kind = null)
     {
         for (int i = 0; i < count; i++)
         {
-            for (int t = 0; t < 600 && (Find("FoeArm") == null || Find("FoeArm").transform.position.y > 4.82f); t++) Run("wait 0.1");
+            // The foe's palm leaves its rest when its move starts.
+            Until(() => Find("FoePalm") != null && Vector3.Distance(Find("FoePalm").transform.position, new Vector3(999.5f, 0.5f, 0f)) > 0.001f
+                && Find("FoeArm").transform.position.y < 4.811f && Time.time >= _handBackAt, 60f);
             string k = kind == null ? "right" : kind(i);
-            string states = Shown("FoeArm") && Find("FoeArm").GetComponent<Animator>() != null ? Describe("FoeArm") : "";
+            string states = Find("FoeArm").GetComponent<Animator>() != null ? Describe("FoeArm") : "";
             for (int f = 0; f < 4; f++)
             {
                 bool bend = states.Contains("Finger" + f + "@Bend") ^ (k == "wrong" && f == 0);
@@ -128,9 +142,18 @@ public abstract class Play : IDisposable
             bool turned = Math.Abs(Find("FoePalm").transform.localEulerAngles.x) > 1f ^ k == "turn-wrong";
             if (turned != Input.GetMouseButton(0)) Run(turned ? "mousedown" : "mouseup");
             Vector3 from = Find("PalmCollider").transform.position, to = Find("FoeCollider").transform.position;
-            Run(F("mouse {0} {1}", (to.x - from.x) / 0.02f, (to.y - from.y) / 0.02f), "wait 1.2");
+            Run(F("mouse {0} {1}", (to.x - from.x) / 0.02f, (to.y - from.y) / 0.02f), "wait 0.05");
+            // The hand springs back for 0.5 s and rests 0.5 s more.
+            _handBackAt = Time.time + 1.05f;
         }
+    }
+
+    /// <summary>
+    /// Lets go of the keys and the button and waits for the round to close.
+    /// </summary>
+    protected static void EndRound()
+    {
         foreach (string key in FingerKeys) Run("release " + key);
-        Run("mouseup", "wait 1");
+        Run("mouseup", "wait 1.5");
     }
 }
