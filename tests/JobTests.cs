@@ -47,6 +47,7 @@ public class JobTests : Play
         Assert.False(Shown("HintPanel"));
         Run("wait 0.4");
         Assert.Contains("_Radius 0.4", Describe("LobbyForeground"));
+        Assert.Contains(Host.Show(), l => l.Contains("playing lobby_music pitch 1.00 volume 0.2"));
         Run("wait 0.5");
         Assert.NotNull(Find("ShakeScene"));
         Assert.False(Shown("Player"));
