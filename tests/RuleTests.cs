@@ -160,23 +160,34 @@ public class LobbyRuleTests : Play
     }
 
     [Fact]
-    public void TheRingScoresOnlyWhatFallsThroughAndRaisesThePitchToTwo()
+    public void TheRingScoresOnlyWhatEntersFromAboveAndLeavesBelowWithThePitchRisingToTwo()
     {
         FinishTutorial();
-        // Nearer the ring, the throw passes up through it and comes down beyond.
-        Run("mouse 180 0", "hold E", "hold W", "wait 0.8", "release W", "mouse 0 60", "mousedown", "mouseup", "release E");
-        for (int i = 0; i < 120; i++)
-        {
-            Assert.False(Playing("goal"));
-            Host.Step();
-        }
-        Assert.True(Find("APPLE").transform.position.z < -3f);
+        // The ring's middle is at y 2.2; a ball rising into it from below drops back out.
+        Assert.False(Scores(new Vector3(-0.3f, 1.8f, -2.2f), new Vector3(0f, 2.6f, 0f)));
+        // One crossing it sideways above the middle leaves above it.
+        Assert.False(Scores(new Vector3(-1f, 2.34f, -2.2f), new Vector3(8f, 0f, 0f)));
+        Assert.True(Scores(new Vector3(-0.3f, 2.6f, -2.2f), Vector3.zero));
+        Assert.True(Playing("goal", 0.5f));
 
-        LobbyHandler.instance.OnBasketballGoal();
         LobbyHandler.instance.OnBasketballGoal();
         Assert.True(Playing("goal", 0.6f));
         for (int i = 0; i < 18; i++) LobbyHandler.instance.OnBasketballGoal();
         Assert.True(Playing("goal", 2f));
         Assert.False(Playing("goal", 1.9f));
+    }
+
+    /// <summary>
+    /// Lets the pizza fly from the point and tells whether the goal particles started.
+    /// </summary>
+    private static bool Scores(Vector3 from, Vector3 velocity)
+    {
+        Rigidbody ball = Find("PIZZA").GetComponent<Rigidbody>();
+        ball.isKinematic = false;
+        ball.transform.position = from;
+        ball.velocity = velocity;
+        Run("wait 1");
+        ball.isKinematic = true;
+        return Describe("GoalParticles").Contains("particles playing");
     }
 }
