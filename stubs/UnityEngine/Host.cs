@@ -15,7 +15,7 @@ namespace UnityEngine
 {
     public static class Host
     {
-        public const float FrameTime = 1f / 60f;
+        internal const float FrameTime = 1f / 60f;
 
         public static bool QuitRequested { get; internal set; }
 

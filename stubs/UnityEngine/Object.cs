@@ -3,7 +3,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
@@ -66,14 +65,6 @@ namespace UnityEngine
         public bool activeInHierarchy
         {
             get { return _active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); }
-        }
-
-        /// <summary>
-        /// An object belongs to the scene of its root.
-        /// </summary>
-        public Scene scene
-        {
-            get { return new Scene(transform.root.gameObject._scene); }
         }
 
         public void SetActive(bool value)

@@ -7,7 +7,7 @@ namespace UnityEngine
 {
     public struct LayerMask
     {
-        public int value;
+        internal int value;
 
         public static implicit operator int(LayerMask mask) { return mask.value; }
         public static implicit operator LayerMask(int value) { return new LayerMask { value = value }; }
@@ -15,7 +15,7 @@ namespace UnityEngine
 
     public enum ForceMode
     {
-        Force, Impulse
+        Impulse
     }
 
     public sealed class Rigidbody : Component
@@ -24,11 +24,11 @@ namespace UnityEngine
         public Vector3 velocity;
 
         /// <summary>
-        /// The body's mass is 1.
+        /// An impulse on the body's mass of 1.
         /// </summary>
         public void AddForce(Vector3 force, ForceMode mode)
         {
-            velocity += mode == ForceMode.Impulse ? force : force * Time.deltaTime;
+            velocity += force;
         }
     }
 
@@ -129,8 +129,7 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public Collider collider;
-        public Vector3 point;
-        public float distance;
+        internal float distance;
     }
 
     public static class Physics
@@ -148,7 +147,7 @@ namespace UnityEngine
                 float t = c.Cast(origin, dir);
                 if (t >= 0f && t <= maxDistance && t < hitInfo.distance)
                 {
-                    hitInfo = new RaycastHit { collider = c, point = origin + dir * t, distance = t };
+                    hitInfo = new RaycastHit { collider = c, distance = t };
                 }
             }
             return hitInfo.collider != null;
@@ -229,8 +228,8 @@ namespace UnityEngine
 
     public struct ContactFilter2D
     {
-        public bool useLayerMask;
-        public LayerMask layerMask;
+        internal bool useLayerMask;
+        internal LayerMask layerMask;
 
         public void SetLayerMask(LayerMask mask)
         {
@@ -243,7 +242,7 @@ namespace UnityEngine
     {
         public Vector2 point;
         public Vector2 normal;
-        public float distance;
+        internal float distance;
     }
 
     public static class Physics2D

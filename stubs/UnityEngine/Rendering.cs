@@ -21,7 +21,7 @@ namespace UnityEngine
 
         public Material() { }
 
-        public Material(Material source)
+        internal Material(Material source)
         {
             name = source.name;
             foreach (KeyValuePair<string, Texture> t in source._textures) _textures[t.Key] = t.Value;
@@ -44,8 +44,6 @@ namespace UnityEngine
         internal readonly Dictionary<string, float> _floats = new Dictionary<string, float>();
 
         public void SetFloat(string name, float value) { _floats[name] = value; }
-
-        public float GetFloat(string name) { return _floats.TryGetValue(name, out float v) ? v : 0f; }
 
         internal void CopyFrom(MaterialPropertyBlock other)
         {
@@ -128,7 +126,7 @@ namespace UnityEngine
 
     public sealed class AudioClip : Object
     {
-        public float length { get; private set; }
+        internal float length { get; private set; }
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
         {

@@ -38,8 +38,6 @@ namespace UnityEngine.SceneManagement
         {
             _data = data;
         }
-
-        public string name { get { return _data == null ? null : _data.name; } }
     }
 
     public static class SceneManager

@@ -31,7 +31,7 @@ namespace UnityEngine
             }
         }
 
-        public Transform root
+        internal Transform root
         {
             get { return _parent == null ? this : _parent.root; }
         }
