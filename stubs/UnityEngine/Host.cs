@@ -122,12 +122,7 @@ namespace UnityEngine
             }
             _coroutines.RemoveAll(c => c._done);
             Send(all, "LateUpdate");
-
-            Input._down.Clear();
-            Input._up.Clear();
-            Array.Clear(Input._buttonDown, 0, 3);
-            Array.Clear(Input._buttonUp, 0, 3);
-            Input._mouseDelta = Vector2.zero;
+            ClearInputEdges();
 
             List<Object> dead = new List<Object>(_destroyQueue);
             _destroyQueue.Clear();
@@ -151,12 +146,8 @@ namespace UnityEngine
             frameCount = 0;
             QuitRequested = false;
             Input._held.Clear();
-            Input._down.Clear();
-            Input._up.Clear();
             Array.Clear(Input._buttonHeld, 0, 3);
-            Array.Clear(Input._buttonDown, 0, 3);
-            Array.Clear(Input._buttonUp, 0, 3);
-            Input._mouseDelta = Vector2.zero;
+            ClearInputEdges();
             Cursor.lockState = CursorLockMode.None;
             Cursor.visible = true;
             Physics.Reset();
@@ -214,6 +205,18 @@ namespace UnityEngine
         }
 
         #endregion
+
+        /// <summary>
+        /// What went down or up, and the mouse's move, last one frame.
+        /// </summary>
+        private static void ClearInputEdges()
+        {
+            Input._down.Clear();
+            Input._up.Clear();
+            Array.Clear(Input._buttonDown, 0, 3);
+            Array.Clear(Input._buttonUp, 0, 3);
+            Input._mouseDelta = Vector2.zero;
+        }
 
         private static string Describe(Material m)
         {
