@@ -256,9 +256,9 @@ namespace UnityEngine
             return b.enabled && InPlay(b.gameObject) && b.gameObject.activeInHierarchy && b.gameObject._components.Contains(b);
         }
 
-        private static IEnumerable<MonoBehaviour> Behaviours()
+        private static List<MonoBehaviour> Behaviours()
         {
-            return _objects.ToList().SelectMany(g => g._components.OfType<MonoBehaviour>()).Where(Live).ToList();
+            return _objects.SelectMany(g => g._components.OfType<MonoBehaviour>()).Where(Live).ToList();
         }
 
         /// <summary>
@@ -300,7 +300,7 @@ namespace UnityEngine
             SceneData data = _loaded.FirstOrDefault(s => s.name == name);
             if (data == null) return;
             _loaded.Remove(data);
-            foreach (GameObject g in _objects.Where(g => g.transform.root.gameObject._scene == data).ToList()) Remove(g);
+            foreach (GameObject g in _objects.Where(g => g.transform.parent == null && g._scene == data).ToList()) Remove(g);
             SceneManager.RaiseUnloaded(data);
         }
 
