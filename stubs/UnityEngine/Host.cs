@@ -176,7 +176,7 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// The object's path and position, and what its components show.
+        /// The object's path and position, its turn from its parent, and what its components show.
         /// </summary>
         public static string Describe(GameObject g)
         {
@@ -184,6 +184,8 @@ namespace UnityEngine
             for (Transform t = g.transform; t != null; t = t.parent) s.Insert(0, t == g.transform ? t.name : t.name + "/");
             s.Append(g.transform is RectTransform r ? " at " + r.anchoredPosition : " " + g.transform.position);
             if (g.transform.localScale.x != 1f) s.Append(F(" scale {0:F2}", g.transform.localScale.x));
+            // Turned from its parent by more than about half a degree.
+            if (Math.Abs(g.transform.localRotation.w) < 0.99999f) s.Append(" rot " + g.transform.localEulerAngles);
             foreach (Component c in g._components)
             {
                 if (c is Text text) s.Append(" text \"" + text.text + "\"");
