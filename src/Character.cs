@@ -405,7 +405,7 @@ public class Character : MonoBehaviour, IHintable
 
             t += Time.deltaTime / _blinkTime;
 
-            if (t > 1f)
+            if (t >= 1f)
             {
                 _eyesRenderer.material.mainTextureOffset = _curBlinkOffset[0];
             }

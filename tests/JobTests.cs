@@ -61,20 +61,20 @@ public class JobTests : Play
         Assert.Equal(0f, Find("Player").transform.eulerAngles.y);
 
         FinishTutorial();
-        // Beside the guest, 85 degrees off the way it faces: the head turns, but only by 80.
+        // Up from the middle, 30 degrees off the way the guest faces, its head turns to the player;
+        // round at 100 degrees, only by 80.
         Vector3 anna = Scenes.CharacterPosition(1);
-        Vector3 side = anna + Quaternion.Euler(0f, 85f, 0f) * (-anna).normalized * 1.2f;
-        WalkTo(side, 0.05f);
-        Assert.True(Vector3.Distance(Find("Player").transform.position, side) < 0.05f);
-        var eyes = new System.Collections.Generic.HashSet<string>();
+        WalkTo(anna + Quaternion.Euler(0f, 30f, 0f) * (-anna).normalized * 1.2f, 0.05f);
+        var eyes = new System.Collections.Generic.List<string>();
         for (int i = 0; i < 60; i++)
         {
             eyes.Add(Describe("ANNAEyes"));
             Run("wait 0.05");
         }
-        Assert.True(eyes.Count > 1);
-        float yaw = Find("ANNAHead").transform.localEulerAngles.y;
-        Assert.Equal(80f, System.Math.Abs((yaw + 180f) % 360f - 180f), 1);
+        Assert.Contains(System.Linq.Enumerable.Range(1, 59), i => eyes[i - 1].Contains("offset (0.00, 0.75)") && eyes[i].Contains("offset (0.00, 1.00)"));
+        Assert.True(Vector3.Angle(Find("ANNAHead").transform.forward, Find("PlayerCamera").transform.position - Find("ANNAEyesPoint").transform.position) < 2f);
+        WalkTo(anna + Quaternion.Euler(0f, 100f, 0f) * (-anna).normalized * 1.2f, 0.05f);
+        Assert.Equal(80f, System.Math.Abs((Find("ANNAHead").transform.localEulerAngles.y + 180f) % 360f - 180f), 1);
     }
 
     [Fact]

@@ -113,7 +113,7 @@ namespace UnityEngine
             this.w = w;
         }
 
-        internal static Quaternion identity { get { return new Quaternion(0f, 0f, 0f, 1f); } }
+        public static Quaternion identity { get { return new Quaternion(0f, 0f, 0f, 1f); } }
 
         public static Quaternion operator *(Quaternion a, Quaternion b)
         {
