@@ -206,6 +206,7 @@ public class FoeHand : MonoBehaviour {
     {
         _isMoving = true;
         _curHandDir = dir;
+        _curHandRotation = rot;
         // The reach target is one unit from the rest position in the chosen direction.
         _movePos = _defPos + _directions[(int)dir] * _moveDist;
         _moveT = 0;

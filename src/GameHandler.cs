@@ -279,13 +279,12 @@ public class GameHandler : MonoBehaviour {
 		_hand.MoveBack();
 		_foeHand.MoveBack();
 
-		// In the tutorial a miss is not counted while a line is shown; once the foe is talking,
-		// misses count toward the end.
+		// In the tutorial a miss is never counted; it gets a hint unless a line is shown.
 		if (_isTutorial && !_isTalking) {
 			_isTalking = true;
 			_guiHandler.StartDialog (new string[]{_tutorialTexts[3]}, _curName);
 			AudioManager.instance.PlayVoice(0);
-		} else {
+		} else if (!_isTutorial) {
 			_curHitCount++;
 			if (_curHitCount == _totalHitCount) {
 				EndGame();

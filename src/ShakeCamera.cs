@@ -14,13 +14,18 @@ public class ShakeCamera : MonoBehaviour {
 	private float _alpha;
 	private float _randomStart;
 	private Vector2 _camPos;
+	private Coroutine _shakeCtine;
 
 	public void Init () {
 		_transform = transform;
 	}
 
 	public void Shake () {
-		StartCoroutine(_onShake());
+		// A new shake stops the running one, so they never share the timer.
+		if (_shakeCtine != null) {
+			StopCoroutine(_shakeCtine);
+		}
+		_shakeCtine = StartCoroutine(_onShake());
 	}
 
 	/// <summary>

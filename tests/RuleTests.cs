@@ -109,6 +109,8 @@ public class HandshakeRuleTests : Play
     [Fact]
     public void TheTutorialHintsAtAWrongGestureAWrongTurnAndAMiss()
     {
+        // A quick host: its hand comes in again while a hint line still shows.
+        Find("HOST").GetComponent<Character>().HitTime = 2f;
         Run("press Return", "wait 1.5");
         ReadDialog();
         Hits(1, i => "wrong");
@@ -119,6 +121,9 @@ public class HandshakeRuleTests : Play
         Until(() => !Shown("GameDialogPanel"));
         Until(() => Text("GameDialogText") == "COME ON. JUST HIT MY HAND.", 8f);
         Assert.Contains("fill 0.00", Describe("Fill"));
+        // Misses, those while a line shows too, never end the tutorial.
+        Run("wait 20");
+        Assert.NotNull(Find("ShakeScene"));
     }
 }
 
