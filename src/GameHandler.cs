@@ -132,7 +132,7 @@ public class GameHandler : MonoBehaviour {
 		for (int i = 0; i < _curBendedFingers.Length; i++) {
 			// Each finger is bent with a 50% chance, so all 16 gestures are equally likely,
 			// including no bent fingers.
-			_curBendedFingers[i] = Random.Range(0, 2) == 1 ? true : false;
+			_curBendedFingers[i] = Random.Range(0, 2) == 1;
 		}
 		_foeHand.Move (_curDir, _curRot, _curBendedFingers);
 	}
@@ -206,7 +206,7 @@ public class GameHandler : MonoBehaviour {
 			AudioManager.instance.PlaySFX(SFX.HAND_HIT_RIGHT);
 			_particleManager.PlayHitParticle(pos);
 			_curRightHitCount++;
-			_guiHandler.SetStats((float)_curRightHitCount / (float)_totalHitCount);
+			_guiHandler.SetStats((float)_curRightHitCount / _totalHitCount);
 			_guiHandler.ShowReaction(true);
 		} else {
 			bool isFingersRight = true;
@@ -235,7 +235,7 @@ public class GameHandler : MonoBehaviour {
 				// Counted after the praise check, so the first correct hit shows the first praise
 				// line.
 				_curRightHitCount++;
-				_guiHandler.SetStats((float)_curRightHitCount / (float)_totalHitCount);
+				_guiHandler.SetStats((float)_curRightHitCount / _totalHitCount);
 				_guiHandler.ShowReaction(true);
 			} else {
 				AudioManager.instance.PlaySFX(SFX.HAND_HIT_WRONG);
@@ -296,7 +296,7 @@ public class GameHandler : MonoBehaviour {
 		_isPlaying = false;
 		AudioManager.instance.StopMusic(0.75f);
 		// Mood is the fraction of correct hits, 0 to 1; a _totalHitCount of zero divides by zero.
-		LobbyHandler.instance.SetMood((float)_curRightHitCount / (float)_totalHitCount);
+		LobbyHandler.instance.SetMood((float)_curRightHitCount / _totalHitCount);
 
 		_foreground.Close(UnloadScene);
 	}
