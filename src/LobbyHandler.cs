@@ -171,20 +171,18 @@ public class LobbyHandler : MonoBehaviour
         tempList.Add(4);
 
         //shuffle hit counts between characters
-        List<int> tempHitCounts = tempList;
-
-        // tempHitCounts is the same list as tempList, and each pass removes the index it picked,
-        // so characters 1 to 5 receive a permutation of the five entries. E.g. picks 3, 0, 4, 1, 2
-        // give hit counts 8, 4, 10, 6, 7. _chars needs at least six entries.
+        // Each pass removes the index it picked from tempList, so characters 1 to 5 receive a
+        // permutation of the five entries. E.g. picks 3, 0, 4, 1, 2 give hit counts 8, 4, 10, 6, 7.
+        // _chars needs at least six entries.
         for(int i = 1; i < 6; i++)
         {
-            c = tempHitCounts[Random.Range(0, tempHitCounts.Count)];
-            tempHitCounts.Remove(c);
+            c = tempList[Random.Range(0, tempList.Count)];
+            tempList.Remove(c);
 
             _chars[i].SetHitCount(_hitCounts[c]);
         }
 
-        // A fresh list is needed because the previous loop emptied the shared one.
+        // A fresh list is needed because the previous loop emptied it.
         tempList = new List<int>();
         tempList.Add(0);
         tempList.Add(1);
@@ -193,12 +191,10 @@ public class LobbyHandler : MonoBehaviour
         tempList.Add(4);
 
         //shuffle hit times between characters
-        List<int> tempHitTimes = tempList;
-
         for (int i = 1; i < 6; i++)
         {
-            c = tempHitTimes[Random.Range(0, tempHitTimes.Count)];
-            tempHitTimes.Remove(c);
+            c = tempList[Random.Range(0, tempList.Count)];
+            tempList.Remove(c);
 
             _chars[i].SetHitTime(_hitTimes[c]);
         }
@@ -402,14 +398,14 @@ public class LobbyHandler : MonoBehaviour
 
             AudioManager.instance.StopVoice();
 
-            bool _isShakeEnd = true;
+            bool isShakeEnd = true;
 
             // Checks ids 1 to Length − 3, which leaves out character 0 and the last two entries.
             for(int i = 1; i < _chars.Length - 2; i++)
             {
                 if(!_chars[i].IsGreeted)
                 {
-                    _isShakeEnd = false;
+                    isShakeEnd = false;
                     break;
                 }
             }
@@ -426,7 +422,7 @@ public class LobbyHandler : MonoBehaviour
                 _isPreFinal = false;
                 _isFinal = true;
             }
-            else if (!_isLastShakeEnd && _isShakeEnd)
+            else if (!_isLastShakeEnd && isShakeEnd)
             {
                 _isLastShakeEnd = true;
                 StartCoroutine(_onLastShakeEnded());
