@@ -24,11 +24,11 @@ public class Foreground : MonoBehaviour {
 
     /// <summary>
     /// Open and Close share one callback field; starting one transition before the other ends
-    /// replaces the pending callback, and both coroutines then write t.
+    /// replaces the pending callback, and both coroutines then write _t.
     /// </summary>
     private Action _callback;
 
-    private float t;
+    private float _t;
 
     public void Init() {
         _transform = transform;
@@ -71,18 +71,18 @@ public class Foreground : MonoBehaviour {
     }
 
     private IEnumerator _onOpen() {
-        t = 0;
-        while (t < 1) {
+        _t = 0;
+        while (_t < 1) {
             yield return null;
 
-            // With the 0.75 s transition, a 60 fps frame adds about 0.022 to t; the last step can
+            // With the 0.75 s transition, a 60 fps frame adds about 0.022 to _t; the last step can
             // overshoot 1, and Mathf.Lerp clamps it.
-            t += Time.deltaTime / _transitionTime;
-            if (t <= 0) {
-                t = 0;
+            _t += Time.deltaTime / _transitionTime;
+            if (_t <= 0) {
+                _t = 0;
             }
 
-            _block.SetFloat(_transitionValueName, Mathf.Lerp(_minValue, _maxValue, t));
+            _block.SetFloat(_transitionValueName, Mathf.Lerp(_minValue, _maxValue, _t));
             _renderer.SetPropertyBlock(_block);
         }
 
@@ -90,16 +90,16 @@ public class Foreground : MonoBehaviour {
     }
 
     private IEnumerator _onClose() {
-        t = 1;
-        while (t > 0) {
+        _t = 1;
+        while (_t > 0) {
             yield return null;
 
-            t -= Time.deltaTime / _transitionTime;
-            if (t >= 1) {
-                t = 1;
+            _t -= Time.deltaTime / _transitionTime;
+            if (_t >= 1) {
+                _t = 1;
             }
 
-            _block.SetFloat(_transitionValueName, Mathf.Lerp(_minValue, _maxValue, t));
+            _block.SetFloat(_transitionValueName, Mathf.Lerp(_minValue, _maxValue, _t));
             _renderer.SetPropertyBlock(_block);
         }
 
